@@ -96,7 +96,7 @@ namespace Burst.Tests
 
             linker.Link(new[] { Compile("add", bitcode: true) }, bundle);
 
-            Assert.True(linker.IsExpectingLLVMBitcodeInput);
+            Assert.Equal(".bundle", linker.GetDynamicSharedLibraryExtension());
             AssertExports(bundle, "add");
         }
 
