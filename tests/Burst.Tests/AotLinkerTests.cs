@@ -105,10 +105,11 @@ namespace Burst.Tests
         {
             var windows = new AotLinker(TargetPlatform.Windows, TargetCpu.Auto, new List<string>());
             var xboxOne = new AotLinker(TargetPlatform.XboxOne, TargetCpu.Auto, new List<string> { PluginFolder });
+            var objects = new[] { Compile("add") };
 
             foreach (var linker in new[] { windows, xboxOne })
             {
-                var error = Assert.Throws<NotSupportedException>(() => linker.Link(new[] { Compile("add") }, Path.Combine(_folder, "lib.dll")));
+                var error = Assert.Throws<NotSupportedException>(() => linker.Link(objects, Path.Combine(_folder, "lib.dll")));
                 Assert.Contains("msvcrt.lib", error.Message);
                 Assert.Equal(".dll", linker.GetDynamicSharedLibraryExtension());
             }
