@@ -93,11 +93,13 @@ namespace Burst.Tests
         {
             var linker = new AotLinker(TargetPlatform.IOS, TargetCpu.Auto, new List<string>());
             var bundle = Path.Combine(_folder, "lib.bundle");
+            var cacheFolders = Directory.GetDirectories(Path.GetTempPath(), "burst-il2cpp-*");
 
             linker.Link(new[] { Compile("add", bitcode: true) }, bundle);
 
             Assert.Equal(".bundle", linker.GetDynamicSharedLibraryExtension());
             AssertExports(bundle, "add");
+            Assert.Equal(cacheFolders, Directory.GetDirectories(Path.GetTempPath(), "burst-il2cpp-*"));
         }
 
         [Fact]

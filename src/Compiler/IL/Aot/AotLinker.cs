@@ -222,8 +222,15 @@ namespace Burst.Compiler.IL.Aot
 
                 var processedDesc = _platformSupport.PostProcessProgramBuildDescription(programDesc);
 
-                var builder = new CppProgramBuilder(_cppToolChain, processedDesc, false, true, false);
-                builder.Build();
+                try
+                {
+                    var builder = new CppProgramBuilder(_cppToolChain, processedDesc, false, true, false);
+                    builder.Build();
+                }
+                finally
+                {
+                    DirectoryUtil.DeleteFolder(programDesc.GlobalCacheDirectory.ToString());
+                }
             }
             else
             {
@@ -252,7 +259,7 @@ namespace Burst.Compiler.IL.Aot
 
         /// <summary>
         /// A build description holding one source file, with a fresh temporary cache directory for
-        /// each instance.
+        /// each instance, which Link deletes after the build.
         /// </summary>
         private class SingleFileSourceDescription : ProgramBuildDescription
         {
