@@ -248,12 +248,12 @@ namespace Burst.Compiler.IL.Aot
             // already exists.
             if (_finalExtension != _extension)
             {
-                var finalOutPutPath = Path.ChangeExtension(outPath, _finalExtension);
-                if (File.Exists(finalOutPutPath))
+                var finalOutputPath = Path.ChangeExtension(outPath, _finalExtension);
+                if (File.Exists(finalOutputPath))
                 {
-                    File.Delete(finalOutPutPath);
+                    File.Delete(finalOutputPath);
                 }
-                File.Move(outPath, finalOutPutPath);
+                File.Move(outPath, finalOutputPath);
             }
         }
 
