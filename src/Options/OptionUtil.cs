@@ -33,15 +33,14 @@ namespace Burst.Options
 
             if (typeof(T).IsEnum)
             {
-                var stringArray = Enum.GetNames(typeof(T));
-                for (var index = 0; index < stringArray.Length; ++index)
+                var names = Enum.GetNames(typeof(T));
+                for (var index = 0; index < names.Length; ++index)
                 {
                     if (index > 0)
                     {
                         builder.Append("|");
                     }
-                    var s = stringArray[index];
-                    builder.Append(s);
+                    builder.Append(names[index]);
                 }
             }
 
